@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using C1.C1Pdf;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.Content;
+using PdfSharp.Pdf.Content.Objects;
+using PdfSharp.Pdf.IO;
+using VG;
+using Xunit;
+
+public class VGTests
+{
+    // Draws on one page, saves it and reads back the page's content operators.
+    static List<COperator> Draw(Action<C1PdfDocument> draw)
+    {
+        var pdf = new C1PdfDocument();
+        draw(pdf);
+        var file = Path.GetTempFileName();
+        pdf.Save(file);
+        return ContentReader.ReadContent(PdfReader.Open(file, PdfDocumentOpenMode.Import).Pages[0]).OfType<COperator>().ToList();
+    }
+
+    static double[] Args(COperator op)
+    {
+        return op.Operands.Select(o => o is CReal ? ((CReal)o).Value : o is CInteger ? ((CInteger)o).Value : double.NaN).ToArray();
+    }
+
+    // Numbers rounded to hundredths and joined by spaces.
+    static string Pt(params double[] v)
+    {
+        return string.Join(" ", v.Select(n => Math.Round(n, 2).ToString(CultureInfo.InvariantCulture)));
+    }
+
+    // The start and end points of each straight line, y counted down from the top of the 792 point
+    // page, as the shapes place it.
+    static string[] Lines(List<COperator> ops)
+    {
+        return ops.Where(o => o.Name == "m" || o.Name == "l").Select(o => Pt(Args(o)[0], 792 - Args(o)[1])).ToArray();
+    }
+
+    static XmlElement El(string xml)
+    {
+        var doc = new XmlDocument();
+        doc.LoadXml(xml);
+        return doc.DocumentElement;
+    }
+
+    [Fact]
+    public void LineMapsTwipsToPointsInPortraitAndLandscape()
+    {
+        var portrait = new VG_Line(El("<line x1='0' y1='0' x2='1440' y2='720' stroke-width='20'/>"), new Page(true, 720, 720));
+        var landscape = new VG_Line(0, 0, 1440, 720, 20, new Page(false, 15120, 720));
+        var ops = Draw(pdf => { portrait.ToPdf(pdf); landscape.ToPdf(pdf); });
+        Assert.Equal(new[] { "36 36", "108 72", "36 756", "72 684" }, Lines(ops));
+        Assert.Equal("1", Pt(Args(ops.First(o => o.Name == "w"))));
+    }
+
+    [Fact]
+    public void ImageIsFourPointEightTwipsAPixelTimesScale()
+    {
+        var bmp = Path.GetTempFileName();
+        new Bitmap(100, 50).Save(bmp);
+        var page = new Page(true, 720, 720);
+        var scaled = new VG_Image(El("<image x='1440' y='720' scale='2' bname='" + bmp + "'/>"), page);
+        var plain = new VG_Image(El("<image x='0' y='0' bname='" + bmp + "'/>"), page);
+        var ops = Draw(pdf => { scaled.ToPdf(pdf); plain.ToPdf(pdf); });
+        // Each image is placed by "width 0 0 height x bottom cm".
+        var boxes = ops.Where(o => o.Name == "cm").Select(o => Args(o)).Select(a => Pt(a[4], 792 - a[5] - a[3], a[0], a[3]));
+        Assert.Equal(new[] { "108 72 48 24", "36 36 24 12" }, boxes);
+    }
+
+    [Fact]
+    public void UpdatePageInfoMovesEveryShapeOnThatPage()
+    {
+        var page = new Page(true, 0, 0);
+        var first = new VG_Line(0, 0, 1440, 0, 20, page);
+        var second = new VG_Line(0, 1440, 1440, 1440, 20, page);
+        first.UpdatePageInfo(new Page(false, 15120, 720));
+        var ops = Draw(pdf => { first.ToPdf(pdf); second.ToPdf(pdf); });
+        Assert.Equal(new[] { "36 756", "36 684", "108 756", "108 684" }, Lines(ops));
+    }
+
+    [Fact]
+    public void MissingAttributeFailsWithFormatException()
+    {
+        Assert.Throws<FormatException>(() => new VG_Line(El("<line x1='0' y1='0' x2='1440' stroke-width='20'/>"), new Page(true, 720, 720)));
+    }
+}
