@@ -83,7 +83,7 @@ namespace VG
             if (bold == "bold")
                 sb.Append("{\\b");
             if (underline == "underline")
-                sb.Append("{\\u");
+                sb.Append("{\\ul");
             if (italics == "italics")
                 sb.Append("{\\i");
             sb.Append(" ");
@@ -160,9 +160,9 @@ namespace VG
         {
             var p = new Pen(Brushes.Black, ToPoints(lnwid));
             var ax = pg.portrait ? (float)cx + pg.LeftMargin : pg.VertOffset + cy;
-            var ay = pg.portrait ? (float)cy + pg.VertOffset : pg.LeftMargin - cx;
-            // In landscape the width and height swap along with the axes; the corner from ax/ay is
-            // not moved, so the rectangle extends in the same page directions as in portrait.
+            var ay = pg.portrait ? (float)cy + pg.VertOffset : pg.LeftMargin - cx - dx;
+            // In landscape the width and height swap along with the axes, and the top edge is the
+            // far end of the width, since larger x moves up the page.
             var x = pg.portrait ? dx : dy;
             var y = pg.portrait ? dy : dx;
             var r = new RectangleF(ToPoints(ax), ToPoints(ay), ToPoints(x), ToPoints(y));
@@ -231,9 +231,8 @@ namespace VG
         public void ToPdf(C1PdfDocument pdf)
         {
             var p = new Pen(Brushes.Black, ToPoints(lnwid));
-            // dx and dy from rx and ry are passed as the size of the ellipse, and cx, cy as the
-            // corner position given to DrawEllipse.
-            pdf.DrawEllipse(p, ToPoints(pg.LeftMargin + cx), ToPoints(pg.VertOffset + cy), ToPoints(dx), ToPoints(dy));
+            // cx, cy are the centre and dx, dy the radii; DrawEllipse takes the bounding box.
+            pdf.DrawEllipse(p, ToPoints(pg.LeftMargin + cx - dx), ToPoints(pg.VertOffset + cy - dy), ToPoints(2 * dx), ToPoints(2 * dy));
         }
     }
 
@@ -275,17 +274,15 @@ namespace VG
         {
             var fnt = new Font(FontName, FontSize);
             var rctTxt = new RectangleF();
+            var txt = AddRTFBUI(Text, Bold, Underline, Italics);
             //Measure the actual size of the text
-            rctTxt.Size = pdf.MeasureStringRtf(Text, fnt, 500);
+            rctTxt.Size = pdf.MeasureStringRtf(txt, fnt, 500);
 
             rctTxt.X = ToPoints(pg.LeftMargin + cx);
             // FontSize is subtracted directly in points after conversion, so y names the text
             // baseline and the box top sits one font size above it.
             rctTxt.Y = ToPoints(pg.VertOffset + cy) - FontSize; // subtract, as starting point is bottom left of letters.
 
-            // Styling is added only after measuring, so the size comes from the plain text and
-            // bold or italic text may slightly exceed the box.
-            var txt = AddRTFBUI(Text, Bold, Underline, Italics);
             pdf.DrawStringRtf(txt, fnt, System.Drawing.Brushes.Black, rctTxt);
 
         }
@@ -314,11 +311,10 @@ namespace VG
         {
 
             var p = new Pen(Color.Black, ToPoints(lnwid));
-            // Same landscape mapping as VG_Line and VG_Rect, but the arc's bounding width and
-            // height are not swapped, so a non-circular arc keeps its portrait shape when rotated.
+            // Same landscape mapping of the bounding box as VG_Rect; the angles stay as given.
             var xpos1 = pg.portrait ? stX + pg.LeftMargin : pg.VertOffset + stY;
-            var ypos1 = pg.portrait ? stY + pg.VertOffset : pg.LeftMargin - stX;
-            var r = new RectangleF(ToPoints(xpos1), ToPoints(ypos1), ToPoints(rWid), ToPoints(rHgt));
+            var ypos1 = pg.portrait ? stY + pg.VertOffset : pg.LeftMargin - stX - rWid;
+            var r = new RectangleF(ToPoints(xpos1), ToPoints(ypos1), ToPoints(pg.portrait ? rWid : rHgt), ToPoints(pg.portrait ? rHgt : rWid));
 
             pdf.DrawArc(p, r, startAngle, sweepAngle);
         }
