@@ -174,12 +174,13 @@ namespace VG
     {
         private int Scale;
         private string FileName;
-        public VG_Image(int sx, int sy, int iscale, string fname)
+        public VG_Image(int sx, int sy, int iscale, string fname, Page ipg)
         {
             cx = sx;
             cy = sy;
             Scale = iscale;
             FileName = fname;
+            pg = ipg;
         }
         public VG_Image(XmlElement svg, Page ipg)
         {

@@ -83,10 +83,11 @@ public class VGTests
         var page = new Page(true, 720, 720);
         var scaled = new VG_Image(El("<image x='1440' y='720' scale='2' bname='" + bmp + "'/>"), page);
         var plain = new VG_Image(El("<image x='0' y='0' bname='" + bmp + "'/>"), page);
-        var ops = Draw(pdf => { scaled.ToPdf(pdf); plain.ToPdf(pdf); });
+        var placed = new VG_Image(2880, 0, 1, bmp, page);
+        var ops = Draw(pdf => { scaled.ToPdf(pdf); plain.ToPdf(pdf); placed.ToPdf(pdf); });
         // Each image is placed by "width 0 0 height x bottom cm".
         var boxes = ops.Where(o => o.Name == "cm").Select(o => Args(o)).Select(a => Pt(a[4], 792 - a[5] - a[3], a[0], a[3]));
-        Assert.Equal(new[] { "108 72 48 24", "36 36 24 12" }, boxes);
+        Assert.Equal(new[] { "108 72 48 24", "36 36 24 12", "180 36 24 12" }, boxes);
     }
 
     [Fact]
