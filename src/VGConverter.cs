@@ -312,12 +312,13 @@ namespace VG
         {
 
             var p = new Pen(Color.Black, ToPoints(lnwid));
-            // Same landscape mapping of the bounding box as VG_Rect; the angles stay as given.
+            // Same landscape mapping of the bounding box as VG_Rect; the angles turn with the axes,
+            // so the drawing's 0 degrees (larger x) points up the page, at -90 degrees.
             var xpos1 = pg.portrait ? stX + pg.LeftMargin : pg.VertOffset + stY;
             var ypos1 = pg.portrait ? stY + pg.VertOffset : pg.LeftMargin - stX - rWid;
             var r = new RectangleF(ToPoints(xpos1), ToPoints(ypos1), ToPoints(pg.portrait ? rWid : rHgt), ToPoints(pg.portrait ? rHgt : rWid));
 
-            pdf.DrawArc(p, r, startAngle, sweepAngle);
+            pdf.DrawArc(p, r, pg.portrait ? startAngle : startAngle - 90, sweepAngle);
         }
     }
 }

@@ -126,11 +126,12 @@ public class VGTests
     }
 
     [Fact]
-    public void ArcBoxSwapsInLandscape()
+    public void ArcBoxAndAnglesTurnInLandscape()
     {
-        // A quarter from 0 to 90 degrees of the box (36, 612) to (108, 756): centre (72, 684).
+        // The quarter from 0 to 90 degrees, larger x to larger y, in the box (36, 612) to
+        // (108, 756) runs from the top of the page box to its right: centre (72, 684).
         var arc = new VG_Arc(0, 0, 2880, 1440, 0, 90, 20, new Page(false, 15120, 720));
-        Assert.Equal("72 684 108 756", Bounds(Draw(arc.ToPdf)));
+        Assert.Equal("72 612 108 684", Bounds(Draw(arc.ToPdf)));
     }
 
     [Fact]
