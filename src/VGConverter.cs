@@ -206,6 +206,7 @@ namespace VG
             r.X = ToPoints(pg.LeftMargin + cx);
             r.Y = ToPoints(pg.VertOffset + cy);
             pdf.DrawImage(bmp, r, System.Drawing.ContentAlignment.MiddleCenter, ImageSizeModeEnum.Scale);
+            bmp.Dispose();
         }
     }
 
