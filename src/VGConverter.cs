@@ -126,10 +126,10 @@ namespace VG
             // In landscape the axes swap: page x comes from the drawing's y plus VertOffset, and
             // page y is LeftMargin minus the drawing's x, so larger x moves up the page. All four
             // coordinates must use the same mapping or the line is skewed.
-            var ax = pg.portrait ? (float)cx + pg.LeftMargin : pg.VertOffset + cy;
-            var ay = pg.portrait ? (float)cy + pg.VertOffset : pg.LeftMargin - cx;
-            var bx = pg.portrait ? (float)dx + pg.LeftMargin : pg.VertOffset + dy;
-            var by = pg.portrait ? (float)dy + pg.VertOffset : pg.LeftMargin - dx;
+            var ax = pg.portrait ? cx + pg.LeftMargin : pg.VertOffset + cy;
+            var ay = pg.portrait ? cy + pg.VertOffset : pg.LeftMargin - cx;
+            var bx = pg.portrait ? dx + pg.LeftMargin : pg.VertOffset + dy;
+            var by = pg.portrait ? dy + pg.VertOffset : pg.LeftMargin - dx;
             var p = new Pen(Brushes.Black, ToPoints(lnwid));
             pdf.DrawLine(p,
                             ToPoints(ax), ToPoints(ay), ToPoints(bx), ToPoints(by));
@@ -159,8 +159,8 @@ namespace VG
         public void ToPdf(C1PdfDocument pdf)
         {
             var p = new Pen(Brushes.Black, ToPoints(lnwid));
-            var ax = pg.portrait ? (float)cx + pg.LeftMargin : pg.VertOffset + cy;
-            var ay = pg.portrait ? (float)cy + pg.VertOffset : pg.LeftMargin - cx - dx;
+            var ax = pg.portrait ? cx + pg.LeftMargin : pg.VertOffset + cy;
+            var ay = pg.portrait ? cy + pg.VertOffset : pg.LeftMargin - cx - dx;
             // In landscape the width and height swap along with the axes, and the top edge is the
             // far end of the width, since larger x moves up the page.
             var x = pg.portrait ? dx : dy;
@@ -199,8 +199,8 @@ namespace VG
             var r = new RectangleF();
             // Each bitmap pixel counts as 4.8 twips times Scale before conversion, e.g. a 100
             // pixel wide image at Scale 1 becomes 480 twips, which is 24 points.
-            r.Height = (float)ToPoints(bmp.Height * Scale * 4.8F);
-            r.Width = (float)ToPoints(bmp.Width * Scale * 4.8F);
+            r.Height = ToPoints(bmp.Height * Scale * 4.8F);
+            r.Width = ToPoints(bmp.Width * Scale * 4.8F);
             // Images, ellipses and text always use portrait placement; the landscape setting in pg
             // is not applied here.
             r.X = ToPoints(pg.LeftMargin + cx);
