@@ -59,8 +59,7 @@ namespace VG
         public float ToPoints(float twip)
         {
             // Helper to convert from twips to printer's points
-            var res = twip * 0.05F; // very simple conversion which works for simple LOGOs!
-            return res;
+            return twip * 0.05F; // very simple conversion which works for simple LOGOs!
         }
 
         /// <summary>
@@ -194,7 +193,6 @@ namespace VG
         }
         public void ToPdf(C1PdfDocument pdf)
         {
-            var p = new Pen(Brushes.Black, lnwid);
             var bmp = new Bitmap(FileName);
             var r = new RectangleF();
             // Each bitmap pixel counts as 4.8 twips times Scale before conversion, e.g. a 100
