@@ -162,9 +162,9 @@ namespace VG
             var ay = pg.portrait ? cy + pg.VertOffset : pg.LeftMargin - cx - dx;
             // In landscape the width and height swap along with the axes, and the top edge is the
             // far end of the width, since larger x moves up the page.
-            var x = pg.portrait ? dx : dy;
-            var y = pg.portrait ? dy : dx;
-            var r = new RectangleF(ToPoints(ax), ToPoints(ay), ToPoints(x), ToPoints(y));
+            var width = pg.portrait ? dx : dy;
+            var height = pg.portrait ? dy : dx;
+            var r = new RectangleF(ToPoints(ax), ToPoints(ay), ToPoints(width), ToPoints(height));
             pdf.DrawRectangle(p, r);
         }
     }
